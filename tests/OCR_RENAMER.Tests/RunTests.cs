@@ -1,0 +1,117 @@
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Xunit;
+
+namespace OCR_RENAMER.Tests
+{
+    public class RunTests
+    {
+        /// <summary>
+        /// A white page with black lines of text inside the band that GetTextFromFile reads: from
+        /// half the width, 6/16 of it wide, the top 3/16 of the height.
+        /// </summary>
+        private static void Page(string file, params string[] lines)
+        {
+            using (var page = new Bitmap(2000, 2000))
+            using (var g = Graphics.FromImage(page))
+            using (var font = new Font("DejaVu Sans", 48, GraphicsUnit.Pixel))
+            {
+                g.Clear(Color.White);
+                for (int i = 0; i < lines.Length; i++)
+                {
+                    g.DrawString(lines[i], font, Brushes.Black, 1020, 20 + 80 * i);
+                }
+                page.Save(file, ImageFormat.Png);
+            }
+        }
+
+        private static void Choose(Form1 form, string origin, string dest)
+        {
+            form.TypeAndSave("txt_origin", "btn_save_origin", origin);
+            form.TypeAndSave("txt_dest", "btn_save_dest", dest);
+            form.Get<NumericUpDown>("numUD").Value = 2024;
+        }
+
+        /// <summary>
+        /// Clicks Comenzar and waits for the run's last message and for the end of the run.
+        /// </summary>
+        private static void Comenzar(Form1 form, string lastMessage, string endLabel = null) =>
+            Ui.Answer(() => form.Get<Button>("btn_start").PerformClick(),
+                m => m.Contains(lastMessage) && (endLabel == null || form.logBox.Text == endLabel));
+
+        [Fact]
+        public void ComenzarRenamesAndMovesEachPageAndSendsUnreadableOnesToErrores()
+        {
+            string origin = Ui.NewFolder(), dest = Ui.NewFolder();
+            Page(Path.Combine(origin, "factura.png"), "Factura A", "N° 00001-00001234", "Fecha 12/03/2024");
+            Page(Path.Combine(origin, "blanco1.png"));
+            Page(Path.Combine(origin, "blanco2.png"));
+            Ui.OnFormThread(form =>
+            {
+                Choose(form, origin, dest);
+                Comenzar(form, "No se pudieron procesar 1 archivos.\nProbablemente ya fueron procesados y éstos sean duplicados.",
+                    "Se han procesado 2 de 3 archivos.\n\nListo para continuar.");
+
+                Assert.Equal(new[] { Path.Combine(dest, "12-03-2024 FA 00001-00001234.png") }, Directory.GetFiles(dest));
+                Assert.Equal(new[] { "ERRORFECHA ERRORDOCUMENTO -ERRORNUMERO-(1).png", "ERRORFECHA ERRORDOCUMENTO -ERRORNUMERO-.png" },
+                    Directory.GetFiles(Path.Combine(dest, "ERRORES")).Select(Path.GetFileName).OrderBy(name => name));
+                Assert.Empty(Directory.GetFiles(origin));
+            });
+        }
+
+        [Fact]
+        public void RenameFileFollowsTheTitleRules()
+        {
+            Ui.OnFormThread(form =>
+            {
+                object ocr = Ui.Private(form, "ocr");
+                ocr.GetType().GetField("inputYear").SetValue(ocr, 2024);
+                var cases = new[]
+                {
+                    ("Factura A\nN° 00001-00001234\nFecha 12/03/2024", "12-03-2024 FA 00001-00001234"),
+                    // A date with dots, and type B.
+                    ("Factura B\nN° 00002-00012345\nFecha 05.06.2024", "05-06-2024 FB 00002-00012345"),
+                    ("Presupuesto\nN° 00003-00004567\nFecha 12/03/2024", "12-03-2024 P 00003-00004567"),
+                    ("Nota de Crédito A\nN° 00004-00001111\nFecha 12/03/2024", "12-03-2024 NC 00004-00001111"),
+                    ("Remito\nN° 00005-00002222\nFecha 12/03/2024", "12-03-2024 ERRORDOCUMENTO 00005-00002222"),
+                    // A misread zero in the date.
+                    ("Factura A\nN° 00001-00001234\nFecha 1O/03/2024", "10-03-2024 FA 00001-00001234"),
+                    // No year of the chosen one in the text.
+                    ("Factura A\nN° 00001-00001234\nFecha 12/03/2023", "ERRORFECHA FA 00001-00001234"),
+                    ("Factura A\nFecha 12/03/2024", "12-03-2024 FA -ERRORNUMERO-"),
+                };
+                foreach (var (text, title) in cases)
+                {
+                    ocr.GetType().GetField("text", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(ocr, text);
+                    ocr.GetType().GetMethod("RenameFile", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(ocr, null);
+                    Assert.Equal(title, Ui.Private(ocr, "title"));
+                }
+            });
+        }
+
+        [Fact]
+        public void ComenzarStopsWithItsMessageOnAMissingOrEmptyFolder()
+        {
+            string origin = Ui.NewFolder(), dest = Ui.NewFolder(), missing = Path.Combine(dest, "no-existe");
+            File.WriteAllText(Path.Combine(origin, "factura.png"), "");
+            Ui.OnFormThread(form =>
+            {
+                Choose(form, missing, dest);
+                Comenzar(form, "La carpeta de ORIGEN no existe.");
+
+                Choose(form, origin, missing);
+                Comenzar(form, "La carpeta de DESTINO no existe.");
+                Assert.True(File.Exists(Path.Combine(origin, "factura.png")));
+
+                File.Delete(Path.Combine(origin, "factura.png"));
+                Choose(form, origin, dest);
+                Comenzar(form, "No hay archivos para renombrar", "Se han procesado 0 de 0 archivos.\n\nListo para continuar.");
+                Assert.Empty(Directory.GetFileSystemEntries(dest));
+            });
+        }
+    }
+}
