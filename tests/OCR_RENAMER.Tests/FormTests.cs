@@ -32,6 +32,7 @@ namespace OCR_RENAMER.Tests
                 var start = form.Get<Button>("btn_start");
                 form.TypeAndSave("txt_origin", "btn_save_origin", origin);
                 form.Get<NumericUpDown>("numUD").Value = 2024;
+                Assert.Equal($"2024\n{origin}\nC:\\Users\\\n", File.ReadAllText(Config));
                 // The destination box still holds the default: saving it does not count as chosen.
                 form.Get<Button>("btn_save_dest").PerformClick();
                 Assert.False(start.Enabled);
