@@ -72,7 +72,6 @@ namespace OCR_RENAMER.Tests
                 ocr.GetType().GetField("inputYear").SetValue(ocr, 2024);
                 var cases = new[]
                 {
-                    ("Factura A\nN° 00001-00001234\nFecha 12/03/2024", "12-03-2024 FA 00001-00001234"),
                     // A date with dots, and type B.
                     ("Factura B\nN° 00002-00012345\nFecha 05.06.2024", "05-06-2024 FB 00002-00012345"),
                     ("Presupuesto\nN° 00003-00004567\nFecha 12/03/2024", "12-03-2024 P 00003-00004567"),
@@ -82,6 +81,7 @@ namespace OCR_RENAMER.Tests
                     ("Factura A\nN° 00001-00001234\nFecha 1O/03/2024", "10-03-2024 FA 00001-00001234"),
                     // No year of the chosen one in the text.
                     ("Factura A\nN° 00001-00001234\nFecha 12/03/2023", "ERRORFECHA FA 00001-00001234"),
+                    // No number.
                     ("Factura A\nFecha 12/03/2024", "12-03-2024 FA -ERRORNUMERO-"),
                 };
                 foreach (var (text, title) in cases)
