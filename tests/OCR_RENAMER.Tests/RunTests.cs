@@ -84,10 +84,12 @@ namespace OCR_RENAMER.Tests
                     // No number.
                     ("Factura A\nFecha 12/03/2024", "12-03-2024 FA -ERRORNUMERO-"),
                 };
+                FieldInfo textField = ocr.GetType().GetField("text", BindingFlags.Instance | BindingFlags.NonPublic);
+                MethodInfo renameFile = ocr.GetType().GetMethod("RenameFile", BindingFlags.Instance | BindingFlags.NonPublic);
                 foreach (var (text, title) in cases)
                 {
-                    ocr.GetType().GetField("text", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(ocr, text);
-                    ocr.GetType().GetMethod("RenameFile", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(ocr, null);
+                    textField.SetValue(ocr, text);
+                    renameFile.Invoke(ocr, null);
                     Assert.Equal(title, Ui.Private(ocr, "title"));
                 }
             });
@@ -97,7 +99,8 @@ namespace OCR_RENAMER.Tests
         public void ComenzarStopsWithItsMessageOnAMissingOrEmptyFolder()
         {
             string origin = Ui.NewFolder(), dest = Ui.NewFolder(), missing = Path.Combine(dest, "no-existe");
-            File.WriteAllText(Path.Combine(origin, "factura.png"), "");
+            string page = Path.Combine(origin, "factura.png");
+            File.WriteAllText(page, "");
             Ui.OnFormThread(form =>
             {
                 Choose(form, missing, dest);
@@ -105,9 +108,9 @@ namespace OCR_RENAMER.Tests
 
                 Choose(form, origin, missing);
                 Comenzar(form, "La carpeta de DESTINO no existe.");
-                Assert.True(File.Exists(Path.Combine(origin, "factura.png")));
+                Assert.True(File.Exists(page));
 
-                File.Delete(Path.Combine(origin, "factura.png"));
+                File.Delete(page);
                 Choose(form, origin, dest);
                 Comenzar(form, "No hay archivos para renombrar", "Se han procesado 0 de 0 archivos.\n\nListo para continuar.");
                 Assert.Empty(Directory.GetFileSystemEntries(dest));
