@@ -75,11 +75,11 @@ namespace OCR_RENAMER
                     for (int nFile = 0; nFile < fileCount; nFile++)
                     {
                         fileState = files[nFile];
-                        thisForm.logBox.Text = $"Quedan {otherCount} archivos por procesar." + "\n\n" + fileState;
+                        SetLogBox($"Quedan {otherCount} archivos por procesar." + "\n\n" + fileState);
                         GetTextFromFile(nFile);
-                        thisForm.logBox.Text = "Renombrando";
+                        SetLogBox("Renombrando");
                         RenameFile();
-                        thisForm.logBox.Text = "Moviendo";
+                        SetLogBox("Moviendo");
                         MoveFile(nFile);
                         otherCount -= 1;
                     }
@@ -203,7 +203,7 @@ namespace OCR_RENAMER
         /// </summary>
         private void MoveFile(int nFile)
         {
-            thisForm.logBox.Text = "Moviendo " + files[nFile];
+            SetLogBox("Moviendo " + files[nFile]);
             int ifmv = 1;
             try
             {
@@ -211,7 +211,7 @@ namespace OCR_RENAMER
                 // instead of the destination root.
                 if (!title.Contains("ERR"))
                 {
-                    thisForm.logBox.Text = "Moviendo " + files[nFile] + " a " + destPath;
+                    SetLogBox("Moviendo " + files[nFile] + " a " + destPath);
 
                     File.Move(files[nFile], destPath + "\\" + title + fileExtension);
                 }
@@ -219,7 +219,7 @@ namespace OCR_RENAMER
                 {
                     if (title.Contains("ERR"))
                     {
-                        thisForm.logBox.Text = "Moviendo " + files[nFile] + " a " + destPath + "/ERRORES";
+                        SetLogBox("Moviendo " + files[nFile] + " a " + destPath + "/ERRORES");
                         Directory.CreateDirectory(destPath + "\\ERRORES");
                         File.Move(files[nFile], destPath + "\\ERRORES\\" + title + fileExtension);
                         Logger($"Archivo {files[nFile]} movido a {destPath}" + "\\Errores");
@@ -228,7 +228,7 @@ namespace OCR_RENAMER
             }
             catch
             {
-                thisForm.logBox.Text = "Error, moviendo " + files[nFile];
+                SetLogBox("Error, moviendo " + files[nFile]);
                 failCount += 1;
                 // When the source is still in place, it is retried in ERRORES with a "(1)" suffix.
                 // ifmv is a local that starts at 1 on every call, so the suffix is always (1).
@@ -236,7 +236,7 @@ namespace OCR_RENAMER
                 {
                     try
                     {
-                        thisForm.logBox.Text = $"Moviendo {files[nFile]}" + $" ({ifmv}) a {destPath}\\ERRORES";
+                        SetLogBox($"Moviendo {files[nFile]}" + $" ({ifmv}) a {destPath}\\ERRORES");
                         if (Directory.Exists(destPath + "\\ERRORES"))
                         {
                             if (title.Contains("\n"))
@@ -257,7 +257,7 @@ namespace OCR_RENAMER
                     }
                     catch (Exception ex)
                     {
-                        thisForm.logBox.Text = $"Error al mover archivo duplicado? {title} ({ifmv}) a {path}\\ERRORES";
+                        SetLogBox($"Error al mover archivo duplicado? {title} ({ifmv}) a {path}\\ERRORES");
                         Logger("Error al mover duplicado " + $"\n{destPath}\\DUPLICADOS\\{title}" + $" ({ifmv})" + fileExtension + $"\n{ex.Message}");
                     }
 
@@ -268,7 +268,7 @@ namespace OCR_RENAMER
                 {
                     try
                     {
-                        thisForm.logBox.Text = "El archivo no existe, renombrando a como error total";
+                        SetLogBox("El archivo no existe, renombrando a como error total");
                         File.Move(files[nFile], path + $"\\FULLERROR file {nFile} n° {ifmv}" + fileExtension);
                         Logger("Moviendo " + files[nFile] + $" a {path}" + $" FULLERROR file {nFile} n° {ifmv}" + fileExtension);
                     }
@@ -330,17 +330,17 @@ namespace OCR_RENAMER
                 {
                     day_month_year = fixTit(day_month_year);
                 }
-                thisForm.logBox.Text = $"Obteniendo fecha {day_month_year}";
+                SetLogBox($"Obteniendo fecha {day_month_year}");
             }
             else if (day_month_year.IndexOf('-') <= -1)
             {
-                thisForm.logBox.Text = $"Error al obtener fecha {day_month_year}";
+                SetLogBox($"Error al obtener fecha {day_month_year}");
                 Logger($"Error al obtener fecha {day_month_year}");
                 day_month_year = "ERRORFECHA";
             }
             else
             {
-                thisForm.logBox.Text = $"Otro error al obtener fecha {day_month_year}";
+                SetLogBox($"Otro error al obtener fecha {day_month_year}");
                 day_month_year = "FECHAAAA";
                 Logger($"Otro error al obtener fecha {day_month_year}");
             }
@@ -368,7 +368,7 @@ namespace OCR_RENAMER
                 Logger($"Error al poner tipo de doc {day_month_year} {tipo}");
             }
 
-            thisForm.logBox.Text = $"Obteniendo tipo de doc {tipo}";
+            SetLogBox($"Obteniendo tipo de doc {tipo}");
             if (text.Contains("N°"))
             {
                 // Takes the 16 characters after "N°" as the raw invoice number.
@@ -441,7 +441,7 @@ namespace OCR_RENAMER
                 num = s1 + text.Substring(text.IndexOf(s2, 1), 9);
             }
 
-            thisForm.logBox.Text = $"Obteniendo tipo de doc {num}";
+            SetLogBox($"Obteniendo tipo de doc {num}");
 
             title = day_month_year + " " + tipo + " " + num;
             // Recognised text can span several lines. Newlines are removed because the title
@@ -459,7 +459,7 @@ namespace OCR_RENAMER
         private string fixTit(string t)
         {
             Logger("Reemplazando ceros en " + t);
-            thisForm.logBox.Text = "Reemplazando errores por ceros\n" + t;
+            SetLogBox("Reemplazando errores por ceros\n" + t);
             if (t.Contains("O"))
             {
                 t = t.Replace("O", "0");
@@ -477,6 +477,14 @@ namespace OCR_RENAMER
                 t = t.Replace("C", "0");
             }
             return t;
+        }
+
+        /// <summary>
+        /// Sets the log label on the form's own thread, as the loop runs on a worker thread.
+        /// </summary>
+        private void SetLogBox(string state)
+        {
+            thisForm.Invoke((Action)(() => thisForm.logBox.Text = state));
         }
 
         /// <summary>

@@ -53,8 +53,12 @@ namespace OCR_RENAMER.Tests
             Ui.OnFormThread(form =>
             {
                 Choose(form, origin, dest);
+                // Mono, as Windows under a debugger, then refuses a control set off the form's thread.
+                // It is off for the later runs: Mono's message box from the worker disables the window.
+                Control.CheckForIllegalCrossThreadCalls = true;
                 Comenzar(form, "No se pudieron procesar 1 archivos.\nProbablemente ya fueron procesados y éstos sean duplicados.",
                     "Se han procesado 2 de 3 archivos.\n\nListo para continuar.");
+                Control.CheckForIllegalCrossThreadCalls = false;
 
                 Assert.Equal(new[] { Path.Combine(dest, "12-03-2024 FA 00001-00001234.png") }, Directory.GetFiles(dest));
                 Assert.Equal(new[] { "ERRORFECHA ERRORDOCUMENTO -ERRORNUMERO-(1).png", "ERRORFECHA ERRORDOCUMENTO -ERRORNUMERO-.png" },
