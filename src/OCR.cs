@@ -292,7 +292,9 @@ namespace OCR_RENAMER
             string day_month_year = "XX/XX/" + inputYear.ToString();
             string tipo;
             string num;
-            if ((text.Contains("-" + inputYear.ToString())) || (text.Contains(inputYear.ToString())))
+            // The six characters before the year must be in the text, so a year among the first
+            // six characters gives no date.
+            if (((text.Contains("-" + inputYear.ToString())) || (text.Contains(inputYear.ToString()))) && text.IndexOf(inputYear.ToString()) >= 6)
             {
                 int longFecha = 6;
 
@@ -302,7 +304,9 @@ namespace OCR_RENAMER
 
                 if (date_Istatic != "0" || date_Istatic != "1" || date_Istatic != "2" || date_Istatic != "3" || date_Istatic != "4" || date_Istatic != "5" || date_Istatic != "6" || date_Istatic != "7" || date_Istatic != "8" || date_Istatic != "9")
                 {
-                    day_month_year = text.Substring(text.IndexOf(date_Istatic) - 1, 2) + text.Substring(text.IndexOf(date_Istatic) + 1, 3 + longFecha);
+                    // A space stands before the text, so a date at its very start has a character
+                    // before it too.
+                    day_month_year = (" " + text).Substring(text.IndexOf(date_Istatic), 2) + text.Substring(text.IndexOf(date_Istatic) + 1, 3 + longFecha);
                     if (day_month_year.Contains(" "))
                     {
                         day_month_year = day_month_year.Replace(" ", "");
@@ -317,8 +321,9 @@ namespace OCR_RENAMER
                 day_month_year = day_month_year.Replace('\'', '-');
 
                 // When there is at most one '-', the date is rebuilt from fixed positions 0-1, 3-4
-                // and 6-9. "12/03/2024" becomes "12032024" and then "12-03-2024".
-                if (day_month_year.IndexOf('-') == day_month_year.LastIndexOf("-")) // Si hay a lo sumo 1 simbolo '-'
+                // and 6-9. "12/03/2024" becomes "12032024" and then "12-03-2024". A date shorter
+                // than that has no such positions and can't be read.
+                if (day_month_year.IndexOf('-') == day_month_year.LastIndexOf("-") && day_month_year.Length >= 10) // Si hay a lo sumo 1 simbolo '-'
                 {
                     Logger("Hay solo 1 '-' en " + day_month_year);
                     day_month_year = day_month_year.Substring(0, 2) + day_month_year.Substring(3, 2) + day_month_year.Substring(6, 4);
@@ -329,6 +334,12 @@ namespace OCR_RENAMER
                 if (day_month_year.Contains('O') || day_month_year.Contains('o') || day_month_year.Contains('D') || day_month_year.Contains('C'))
                 {
                     day_month_year = fixTit(day_month_year);
+                }
+                // At most one '-' still means the date was too short to be rebuilt.
+                if (day_month_year.IndexOf('-') == day_month_year.LastIndexOf("-"))
+                {
+                    Logger($"Error al obtener fecha {day_month_year}");
+                    day_month_year = "ERRORFECHA";
                 }
                 SetLogBox($"Obteniendo fecha {day_month_year}");
             }
@@ -371,8 +382,9 @@ namespace OCR_RENAMER
             SetLogBox($"Obteniendo tipo de doc {tipo}");
             if (text.Contains("N°"))
             {
-                // Takes the 16 characters after "N°" as the raw invoice number.
-                num = text.Substring(text.IndexOf("N°") + 2, 16);
+                // Takes the 16 characters after "N°", or as many as the text has, as the raw
+                // invoice number.
+                num = text.Substring(text.IndexOf("N°") + 2, Math.Min(16, text.Length - text.IndexOf("N°") - 2));
                 num = num.Trim();
                 if (num.Contains('O') || num.Contains('o') || num.Contains('D') || num.Contains('C'))
                 {
@@ -393,15 +405,15 @@ namespace OCR_RENAMER
             {
                 if (text.Contains("A00"))
                 {
-                    num = text.Substring(text.IndexOf("A00"), 15);
+                    num = text.Substring(text.IndexOf("A00"), Math.Min(15, text.Length - text.IndexOf("A00")));
                 }
                 else if (text.Contains("P00"))
                 {
-                    num = text.Substring(text.IndexOf("P00"), 15);
+                    num = text.Substring(text.IndexOf("P00"), Math.Min(15, text.Length - text.IndexOf("P00")));
                 }
                 else if (text.Contains("B00"))
                 {
-                    num = text.Substring(text.IndexOf("B00"), 15);
+                    num = text.Substring(text.IndexOf("B00"), Math.Min(15, text.Length - text.IndexOf("B00")));
                 }
                 else
                 {
@@ -418,7 +430,8 @@ namespace OCR_RENAMER
                 {
                     string tres = num.Substring(0, 1);
                     string cuatro = num.Substring(2, 13);
-                    num = tres + cuatro + text.Substring(text.IndexOf(cuatro.Substring(cuatro.IndexOf('-')), 1));
+                    // The one character that follows the number in the text, if any, is appended.
+                    num = tres + cuatro + string.Concat(text.Skip(text.IndexOf(cuatro) + cuatro.Length).Take(1));
                 }
             }
             else

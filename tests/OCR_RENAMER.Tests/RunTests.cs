@@ -87,6 +87,15 @@ namespace OCR_RENAMER.Tests
                     ("Factura A\nN° 00001-00001234\nFecha 12/03/2023", "ERRORFECHA FA 00001-00001234"),
                     // No number.
                     ("Factura A\nFecha 12/03/2024", "12-03-2024 FA -ERRORNUMERO-"),
+                    // The number last, with fewer than 16 characters after N°.
+                    ("Factura A\nFecha 12/03/2024\nN° 00001-00001234", "12-03-2024 FA 00001-00001234"),
+                    // The date first in the text, or its year among the first six characters.
+                    ("12/03/2024\nN° 00001-00001234\nFactura A", "12-03-2024 FA 00001-00001234"),
+                    ("1/3/2024\nN° 00001-00001234\nFactura A", "ERRORFECHA FA 00001-00001234"),
+                    // A date with a single-digit day and month, shorter than ten characters.
+                    ("Factura A\nN° 00001-00001234\nFecha:  1/3/2024", "ERRORFECHA FA 00001-00001234"),
+                    // A number with five zeros after A00: one more character follows it.
+                    ("Factura A\nA00002-00000077\nFecha 12/03/2024", "12-03-2024 FA A0002-00000077"),
                 };
                 FieldInfo textField = ocr.GetType().GetField("text", BindingFlags.Instance | BindingFlags.NonPublic);
                 MethodInfo renameFile = ocr.GetType().GetMethod("RenameFile", BindingFlags.Instance | BindingFlags.NonPublic);
