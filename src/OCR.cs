@@ -183,6 +183,8 @@ namespace OCR_RENAMER
             }
             else
             {
+                // A file that is not an image has no text, so its title is made of ERROR words.
+                text = "";
                 // .ini files are skipped without a message, so folder settings files do not
                 // interrupt the run.
                 if (extension != ".ini")

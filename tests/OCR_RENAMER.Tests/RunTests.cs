@@ -64,6 +64,13 @@ namespace OCR_RENAMER.Tests
                 Assert.Equal(new[] { "ERRORFECHA ERRORDOCUMENTO -ERRORNUMERO-(1).png", "ERRORFECHA ERRORDOCUMENTO -ERRORNUMERO-.png" },
                     Directory.GetFiles(Path.Combine(dest, "ERRORES")).Select(Path.GetFileName).OrderBy(name => name));
                 Assert.Empty(Directory.GetFiles(origin));
+
+                // A file that is not an image, after a page was read, has no title of its own.
+                Page(Path.Combine(origin, "factura2.png"), "Factura B", "N° 00002-00012345", "Fecha 05.06.2024");
+                Comenzar(form, "Terminado.");
+                File.WriteAllText(Path.Combine(origin, "nota.txt"), "");
+                Comenzar(form, "Terminado.", "Se han procesado 1 de 1 archivos.\n\nListo para continuar.");
+                Assert.True(File.Exists(Path.Combine(dest, "ERRORES", "ERRORFECHA ERRORDOCUMENTO -ERRORNUMERO-.txt")));
             });
         }
 
