@@ -33,6 +33,7 @@ namespace OCR_RENAMER
         private int fileCount = 0;
         private int otherCount = 0;
         private int failCount = 0;
+        private int ifmv = 1;
         /// <summary>
         /// This header is also the marker checked in Run. The log is shown only when entries have
         /// been added after it.
@@ -106,9 +107,9 @@ namespace OCR_RENAMER
                         }
                     }
                 }
-                // Counters are reset so that the next run starts from zero. Ender is not reset
-                // here.
+                // Counters and Ender are reset so that the next run starts from zero.
                 fileCount = 0;
+                Ender = false;
                 failCount = 0;
                 otherCount = 0;
             }
@@ -133,7 +134,7 @@ namespace OCR_RENAMER
             // The file name is the part after the last backslash, as returned by
             // Directory.GetFiles.
             string fileName = files[nFile].Substring(files[nFile].LastIndexOf("\\") + 1);
-            string extension = files[nFile].Substring(files[nFile].LastIndexOf("."));
+            string extension = Path.GetExtension(files[nFile]);
             // The comparison is exact and case-sensitive, so ".JPG" is not treated as an image.
             bool isImage = extension == ".jpeg" || extension == ".jpg" || extension == ".gif" || extension == ".png" || extension == ".bmp" || extension == ".tiff" || extension == ".tff" || extension == ".webp" || extension == ".svg" || extension == ".eps";
             if (isImage) // Verificar si en archivo es una imagen
@@ -195,8 +196,9 @@ namespace OCR_RENAMER
                 }
             }
             actualFile = files[nFile].ToString();
-            // The destination keeps the source file's own extension, taken from its last dot.
-            fileExtension = actualFile.Substring(files[nFile].LastIndexOf("."));
+            // The destination keeps the source file's own extension, taken from the last dot of its
+            // name, if it has one.
+            fileExtension = Path.GetExtension(actualFile);
             fileState = actualFile + " procesado.";
         }
 
@@ -206,7 +208,6 @@ namespace OCR_RENAMER
         private void MoveFile(int nFile)
         {
             SetLogBox("Moviendo " + files[nFile]);
-            int ifmv = 1;
             try
             {
                 // Titles that contain an ERR marker from RenameFile go to the ERRORES subfolder
@@ -232,8 +233,8 @@ namespace OCR_RENAMER
             {
                 SetLogBox("Error, moviendo " + files[nFile]);
                 failCount += 1;
-                // When the source is still in place, it is retried in ERRORES with a "(1)" suffix.
-                // ifmv is a local that starts at 1 on every call, so the suffix is always (1).
+                // When the source is still in place, it is retried in ERRORES with a "(N)" suffix.
+                // ifmv counts up over the whole session, so each retry takes a new number.
                 if (File.Exists(files[nFile]))
                 {
                     try
@@ -403,7 +404,7 @@ namespace OCR_RENAMER
                     num = uno + dos + dd;
                 }
             }
-            else if ((text.Contains("A00")) || (text.Contains("B00°")) || (text.Contains("P00°")))
+            else if ((text.Contains("A00")) || (text.Contains("B00")) || (text.Contains("P00")))
             {
                 if (text.Contains("A00"))
                 {
