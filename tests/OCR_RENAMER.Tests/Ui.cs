@@ -14,10 +14,12 @@ using Xunit;
 namespace OCR_RENAMER.Tests
 {
     /// <summary>
-    /// Builds and drives the real window as Program.Main does: on one STA thread, in the program's
-    /// output folder (images/, ayuda.txt and tessdata/ are there). Every form lives on that one
-    /// thread, because Mono posts the continuation of OCR.Run's await to the first thread that
-    /// made a form.
+    /// Builds and drives the real window as Program.Main does: on one STA thread, with visual styles
+    /// enabled before the first form, in the program's output folder (images/, ayuda.txt and
+    /// tessdata/ are there). Every form lives on that one thread, because Mono posts the
+    /// continuation of OCR.Run's await to the first thread that made a form. Without Main's start,
+    /// Mono's System.Drawing opens the display before the windowing driver, and on a busy machine
+    /// the driver then at times can't open it.
     /// </summary>
     internal static class Ui
     {
@@ -27,6 +29,8 @@ namespace OCR_RENAMER.Tests
         {
             var thread = new Thread(() =>
             {
+                Application.EnableVisualStyles();
+                Application.SetCompatibleTextRenderingDefault(false);
                 foreach (Action work in Work.GetConsumingEnumerable())
                 {
                     work();
