@@ -33,7 +33,7 @@ namespace OCR_RENAMER
         private int fileCount = 0;
         private int otherCount = 0;
         private int failCount = 0;
-        private int ifmv = 1;
+        private int duplicateNumber = 1;
         /// <summary>
         /// This header is also the marker checked in Run. The log is shown only when entries have
         /// been added after it.
@@ -234,37 +234,37 @@ namespace OCR_RENAMER
                 SetLogBox("Error, moviendo " + files[nFile]);
                 failCount += 1;
                 // When the source is still in place, it is retried in ERRORES with a "(N)" suffix.
-                // ifmv counts up over the whole session, so each retry takes a new number.
+                // duplicateNumber counts up over the whole session, so each retry takes a new number.
                 if (File.Exists(files[nFile]))
                 {
                     try
                     {
-                        SetLogBox($"Moviendo {files[nFile]}" + $" ({ifmv}) a {destPath}\\ERRORES");
+                        SetLogBox($"Moviendo {files[nFile]}" + $" ({duplicateNumber}) a {destPath}\\ERRORES");
                         if (Directory.Exists(destPath + "\\ERRORES"))
                         {
                             if (title.Contains("\n"))
                             {
                                 title = title.Replace("\n", "");
                             }
-                            File.Move(files[nFile], destPath + $"\\ERRORES\\{title}" + $"({ifmv})" + fileExtension);
-                            Logger($"Archivo duplicado {files[nFile]}" + $" N° {ifmv}");
+                            File.Move(files[nFile], destPath + $"\\ERRORES\\{title}" + $"({duplicateNumber})" + fileExtension);
+                            Logger($"Archivo duplicado {files[nFile]}" + $" N° {duplicateNumber}");
                         }
                         else
                         {
                             Directory.CreateDirectory(destPath + "\\ERRORES\\");
-                            File.Move(files[nFile], destPath + $"\\ERRORES\\{title}" + $"({ifmv})" + fileExtension);
-                            Logger($"Archivo sin carpeta duplicado {files[nFile]}" + $" N° {ifmv}");
+                            File.Move(files[nFile], destPath + $"\\ERRORES\\{title}" + $"({duplicateNumber})" + fileExtension);
+                            Logger($"Archivo sin carpeta duplicado {files[nFile]}" + $" N° {duplicateNumber}");
 
                         }
 
                     }
                     catch (Exception ex)
                     {
-                        SetLogBox($"Error al mover archivo duplicado? {title} ({ifmv}) a {path}\\ERRORES");
-                        Logger("Error al mover duplicado " + $"\n{destPath}\\DUPLICADOS\\{title}" + $" ({ifmv})" + fileExtension + $"\n{ex.Message}");
+                        SetLogBox($"Error al mover archivo duplicado? {title} ({duplicateNumber}) a {path}\\ERRORES");
+                        Logger("Error al mover duplicado " + $"\n{destPath}\\DUPLICADOS\\{title}" + $" ({duplicateNumber})" + fileExtension + $"\n{ex.Message}");
                     }
 
-                    ifmv += 1;
+                    duplicateNumber += 1;
                 }
 
                 else
@@ -272,8 +272,8 @@ namespace OCR_RENAMER
                     try
                     {
                         SetLogBox("El archivo no existe, renombrando a como error total");
-                        File.Move(files[nFile], path + $"\\FULLERROR file {nFile} n° {ifmv}" + fileExtension);
-                        Logger("Moviendo " + files[nFile] + $" a {path}" + $" FULLERROR file {nFile} n° {ifmv}" + fileExtension);
+                        File.Move(files[nFile], path + $"\\FULLERROR file {nFile} n° {duplicateNumber}" + fileExtension);
+                        Logger("Moviendo " + files[nFile] + $" a {path}" + $" FULLERROR file {nFile} n° {duplicateNumber}" + fileExtension);
                     }
                     catch (Exception exi)
                     {
