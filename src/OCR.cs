@@ -18,7 +18,7 @@ namespace OCR_RENAMER
 
         public string fileState = "Todo listo para comenzar.";
         private bool LogOn = false;
-        private bool Ender = false;
+        private bool NoFiles = false;
         private string text = "";
         private string title = "";
         private string fileExtension = ".jpg";
@@ -61,12 +61,12 @@ namespace OCR_RENAMER
                 // then 1, then 0.
                 otherCount = fileCount - 1;
 
-                // An empty folder still falls through. The loop runs zero times, and Ender only
+                // An empty folder still falls through. The loop runs zero times, and NoFiles only
                 // suppresses the "Terminado" message.
                 if (fileCount == 0)
                 {
                     MessageBox.Show("No hay archivos para renombrar");
-                    Ender = true;
+                    NoFiles = true;
                 }
                 // The loop runs on a worker thread, one file at a time. The steps must stay in
                 // order because RenameFile reads the text that GetTextFromFile produced, and
@@ -97,7 +97,7 @@ namespace OCR_RENAMER
                 }
                 else
                 {
-                    if (!Ender)
+                    if (!NoFiles)
                     {
                         MessageBox.Show("Terminado.");
                         if (LogOn && Log != "Este es el registro de errores.\n")
@@ -107,9 +107,9 @@ namespace OCR_RENAMER
                         }
                     }
                 }
-                // Counters and Ender are reset so that the next run starts from zero.
+                // Counters and NoFiles are reset so that the next run starts from zero.
                 fileCount = 0;
-                Ender = false;
+                NoFiles = false;
                 failCount = 0;
                 otherCount = 0;
             }
