@@ -336,7 +336,7 @@ namespace OCR_RENAMER
                 // The letters O, o, D and C are treated as misread zeros in the date.
                 if (day_month_year.Contains('O') || day_month_year.Contains('o') || day_month_year.Contains('D') || day_month_year.Contains('C'))
                 {
-                    day_month_year = fixTit(day_month_year);
+                    day_month_year = fixZeros(day_month_year);
                 }
                 // At most one '-' still means the date was too short to be rebuilt.
                 if (day_month_year.IndexOf('-') == day_month_year.LastIndexOf("-"))
@@ -391,7 +391,7 @@ namespace OCR_RENAMER
                 num = num.Trim();
                 if (num.Contains('O') || num.Contains('o') || num.Contains('D') || num.Contains('C'))
                 {
-                    num = fixTit(num);
+                    num = fixZeros(num);
                 }
 
                 if (num.Contains("00000"))
@@ -426,7 +426,7 @@ namespace OCR_RENAMER
 
                 if (num.Contains('O') || num.Contains('o') || num.Contains('D') || num.Contains('C'))
                 {
-                    num = fixTit(num);
+                    num = fixZeros(num);
                 }
 
                 if (num.Contains("00000"))
@@ -472,7 +472,7 @@ namespace OCR_RENAMER
         /// Replaces every O, o, D and C in the string with '0', so "2O24" becomes "2024". This
         /// applies to the whole string, including letters that were meant as letters.
         /// </summary>
-        private string fixTit(string t)
+        private string fixZeros(string t)
         {
             Logger("Reemplazando ceros en " + t);
             SetLogBox("Reemplazando errores por ceros\n" + t);
