@@ -303,13 +303,13 @@ namespace OCR_RENAMER
 
                 // Takes the 6 characters before the year plus the 4-digit year. For "Fecha
                 // 12/03/2024" this gives "12/03/2024".
-                string date_Istatic = text.Substring(text.IndexOf(inputYear.ToString()) - longFecha, 4 + longFecha);
+                string rawDate = text.Substring(text.IndexOf(inputYear.ToString()) - longFecha, 4 + longFecha);
 
-                if (date_Istatic != "0" || date_Istatic != "1" || date_Istatic != "2" || date_Istatic != "3" || date_Istatic != "4" || date_Istatic != "5" || date_Istatic != "6" || date_Istatic != "7" || date_Istatic != "8" || date_Istatic != "9")
+                if (rawDate != "0" || rawDate != "1" || rawDate != "2" || rawDate != "3" || rawDate != "4" || rawDate != "5" || rawDate != "6" || rawDate != "7" || rawDate != "8" || rawDate != "9")
                 {
                     // A space stands before the text, so a date at its very start has a character
                     // before it too.
-                    day_month_year = (" " + text).Substring(text.IndexOf(date_Istatic), 2) + text.Substring(text.IndexOf(date_Istatic) + 1, 3 + longFecha);
+                    day_month_year = (" " + text).Substring(text.IndexOf(rawDate), 2) + text.Substring(text.IndexOf(rawDate) + 1, 3 + longFecha);
                     if (day_month_year.Contains(" "))
                     {
                         day_month_year = day_month_year.Replace(" ", "");
