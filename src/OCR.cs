@@ -397,11 +397,11 @@ namespace OCR_RENAMER
                 if (num.Contains("00000"))
                 {
                     num = num.Trim();
-                    string uno = num.Substring(0, 1);
-                    string dos = num.Substring(2, 13);
-                    String k = text.Substring(text.IndexOf("-0"), 8);
-                    String dd = text.Substring(text.IndexOf(k) + k.Length, 1);
-                    num = uno + dos + dd;
+                    string first = num.Substring(0, 1);
+                    string rest = num.Substring(2, 13);
+                    string zeroBlock = text.Substring(text.IndexOf("-0"), 8);
+                    string nextChar = text.Substring(text.IndexOf(zeroBlock) + zeroBlock.Length, 1);
+                    num = first + rest + nextChar;
                 }
             }
             else if ((text.Contains("A00")) || (text.Contains("B00")) || (text.Contains("P00")))
@@ -431,10 +431,10 @@ namespace OCR_RENAMER
 
                 if (num.Contains("00000"))
                 {
-                    string tres = num.Substring(0, 1);
-                    string cuatro = num.Substring(2, 13);
+                    string first = num.Substring(0, 1);
+                    string rest = num.Substring(2, 13);
                     // The one character that follows the number in the text, if any, is appended.
-                    num = tres + cuatro + string.Concat(text.Skip(text.IndexOf(cuatro) + cuatro.Length).Take(1));
+                    num = first + rest + string.Concat(text.Skip(text.IndexOf(rest) + rest.Length).Take(1));
                 }
             }
             else
@@ -452,9 +452,9 @@ namespace OCR_RENAMER
             }
             else if (num.IndexOf('-') != num.LastIndexOf('-'))
             {
-                string s1 = num.Substring(num.IndexOf('-') - 6, 7);
-                string s2 = num.Substring(num.LastIndexOf('-') + 1, 6);
-                num = s1 + text.Substring(text.IndexOf(s2, 1), 9);
+                string firstPart = num.Substring(num.IndexOf('-') - 6, 7);
+                string lastPart = num.Substring(num.LastIndexOf('-') + 1, 6);
+                num = firstPart + text.Substring(text.IndexOf(lastPart, 1), 9);
             }
 
             SetLogBox($"Obteniendo tipo de doc {num}");
