@@ -91,7 +91,7 @@ namespace OCR_RENAMER
             numUD.Maximum = 9999;
             // Set before the ValueChanged handlers are attached, so this does not mark the date as
             // chosen. The user must change the year before the start button can enable.
-            numUD.Value = (decimal)DateTime.Now.Year;
+            numUD.Value = DateTime.Now.Year;
             this.Controls.Add(numUD);
 
             Label labelNum = new Label()

@@ -195,7 +195,7 @@ namespace OCR_RENAMER
                         $"que su formato no es una imagen.\n{extension}");
                 }
             }
-            actualFile = files[nFile].ToString();
+            actualFile = files[nFile];
             // The destination keeps the source file's own extension, taken from the last dot of its
             // name, if it has one.
             fileExtension = Path.GetExtension(actualFile);
